@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace AFS2GridGenerator
+{
+    public partial class App : Application
+    {
+    }
+}
