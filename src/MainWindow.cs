@@ -123,9 +123,17 @@ namespace AFS2GridGenerator
             {
                 //Load boundaries file
                 KmlFile kmlFile;
-                using (var stream = File.OpenRead(boundarieKMLpath))
+                try
                 {
-                    kmlFile = KmlFile.Load(stream);
+                    using (var stream = File.OpenRead(boundarieKMLpath))
+                    {
+                        kmlFile = KmlFile.Load(stream);
+                    }
+                }
+                catch
+                {
+                    MessageBox.Show("Wrong KML file !", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
                 }
                 var polygons = new List<Polygon>();
 
@@ -139,6 +147,11 @@ namespace AFS2GridGenerator
                     }
                 }
 
+                if (polygons.Count == 0)
+                {
+                    MessageBox.Show("No polygon in KML file !", "Error", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    return;
+                }
                 myGrid.FillCells_fromKML(polygons[0]);
 
             }
@@ -191,6 +204,7 @@ namespace AFS2GridGenerator
 
         private void Border_Drop(object sender, DragEventArgs e)
         {
+            Dragging = false;
             var file_names = e.Data.GetData(DataFormats.FileDrop) as string[];
             if (file_names == null || file_names.Length == 0)
                 return;
@@ -202,7 +216,7 @@ namespace AFS2GridGenerator
                 FileInfo fileInfo = new FileInfo(file_path);
 
                 // Any extension containing "kml" is accepted as the boundary file.
-                if (fileInfo.Extension.IndexOf("kml") != -1)
+                if (fileInfo.Extension.IndexOf("kml", StringComparison.OrdinalIgnoreCase) != -1)
                 {
                     boundarieKMLpath = fileInfo.FullName;
                     loadedKML = true;
