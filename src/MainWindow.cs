@@ -141,9 +141,9 @@ namespace AFS2GridGenerator
                 {
                     // Only the first polygon found in the file is used. Other polygons are
                     // ignored.
-                    foreach (var point in kmlFile.Root.Flatten().OfType<Polygon>())
+                    foreach (var polygon in kmlFile.Root.Flatten().OfType<Polygon>())
                     {
-                        polygons.Add(point);
+                        polygons.Add(polygon);
                     }
                 }
 
@@ -238,9 +238,9 @@ namespace AFS2GridGenerator
 
             if (kmlFile != null)
             {
-                foreach (var point in kmlFile.Root.Flatten().OfType<Polygon>())
+                foreach (var polygon in kmlFile.Root.Flatten().OfType<Polygon>())
                 {
-                    polygons.Add(point);
+                    polygons.Add(polygon);
                 }
             }
         }
