@@ -259,10 +259,10 @@ namespace AFS2GridGenerator
             Cells = new List<Cellule>();
 
             //Convert KML to ClipperPolygon
-            var KMLPolygon = Tools.KMLpolygon2ClipperPolygon(KMLpolygon);
+            var ClipperPolygon = Tools.KMLpolygon2ClipperPolygon(KMLpolygon);
 
             Clipper cli = new Clipper();
-            cli.AddPolygon(KMLPolygon, PolyType.ptSubject);
+            cli.AddPolygon(ClipperPolygon, PolyType.ptSubject);
             IntRect PolygonBounds = cli.GetBounds();
 
             // Clipper works on integers, so the bounds are divided by the same factor used to
@@ -309,7 +309,7 @@ namespace AFS2GridGenerator
                     // The cheap edge-in-box test runs first, so the Clipper intersection only
                     // runs on cells near the outline. Any non-empty overlap selects the cell,
                     // not full containment.
-                    if ((xmax_ok | xmin_ok) && (ymax_ok | ymin_ok) && Tools.CelluleIsInPolygon(cell,KMLPolygon))
+                    if ((xmax_ok | xmin_ok) && (ymax_ok | ymin_ok) && Tools.CelluleIsInPolygon(cell,ClipperPolygon))
                     {
                         cell.SetAFS2Name();
                         cell.SetInMeter();
