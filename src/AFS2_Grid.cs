@@ -72,8 +72,7 @@ namespace AFS2GridGenerator
                 }
             }
 
-            Style polyStyle = new Style();
-            polyStyle = CreateStyle(System.Windows.Media.Color.FromArgb(30, 239, 164, 11), System.Windows.Media.Color.FromArgb(255, 239, 164, 11), 3, 90, 1, 1);
+            Style polyStyle = CreateStyle(System.Windows.Media.Color.FromArgb(30, 239, 164, 11), System.Windows.Media.Color.FromArgb(255, 239, 164, 11), 3, 90, 1, 1);
 
 
 
@@ -108,8 +107,7 @@ namespace AFS2GridGenerator
         public void Save2kml_SelectedCells(string kml_filepath)
         {
 
-            Style polyStyle = new Style();
-            polyStyle = CreateStyle(System.Windows.Media.Color.FromArgb(30, 239, 164, 11), System.Windows.Media.Color.FromArgb(255, 239, 164, 11), 3, 90, 1, 1);
+            Style polyStyle = CreateStyle(System.Windows.Media.Color.FromArgb(30, 239, 164, 11), System.Windows.Media.Color.FromArgb(255, 239, 164, 11), 3, 90, 1, 1);
 
             SharpKml.Dom.Document doc = new SharpKml.Dom.Document();
             doc.Name = "Aerofly SF2 GRID Level " + Level;
@@ -268,10 +266,10 @@ namespace AFS2GridGenerator
             // Clipper works on integers, so the bounds are divided by the same factor used to
             // scale the outline. Clipper's top is the smaller Y, which here is the smaller
             // latitude.
-            double BBox_xmin = (double)PolygonBounds.left/ (double)Tools.Double2IntFactor;
-            double BBox_xmax = (double)PolygonBounds.right/ (double)Tools.Double2IntFactor;
-            double BBox_ymin = (double)PolygonBounds.top/ (double)Tools.Double2IntFactor;
-            double BBox_ymax = (double)PolygonBounds.bottom / (double)Tools.Double2IntFactor;
+            double BBox_xmin = (double)PolygonBounds.left/ Tools.Double2IntFactor;
+            double BBox_xmax = (double)PolygonBounds.right/ Tools.Double2IntFactor;
+            double BBox_ymin = (double)PolygonBounds.top/ Tools.Double2IntFactor;
+            double BBox_ymax = (double)PolygonBounds.bottom / Tools.Double2IntFactor;
 
             for (int i = 0; i < nb_cellinEarthWidth; i++)
             {
@@ -411,12 +409,10 @@ namespace AFS2GridGenerator
             double X = EarthWidth * World_longi;
             double Y = EarthWidth * World_lati;
 
-            double[] WorldCoord = new double[] { X, Y };
-
             // Convert.ToInt32 rounds to the nearest integer, so the small floating error from
             // the tan/atan round trip on a grid line still gives the exact grid index.
             // Example: lon -180 gives X = 0 → "0", and lat 0 gives Y = 32768 → "8000".
-            return Convert.ToInt32(WorldCoord[0]).ToString("X") + "_" + Convert.ToInt32(WorldCoord[1]).ToString("X");
+            return Convert.ToInt32(X).ToString("X") + "_" + Convert.ToInt32(Y).ToString("X");
         }
 
 
@@ -543,9 +539,7 @@ namespace AFS2GridGenerator
             double X = EarthWidth * World_longi;
             double Y = EarthWidth * World_lati;
 
-            double[] WorldCoord = new double[] { X, Y };
-
-            return Convert.ToInt32(WorldCoord[0]).ToString("X") + "_" + Convert.ToInt32(WorldCoord[1]).ToString("X");
+            return Convert.ToInt32(X).ToString("X") + "_" + Convert.ToInt32(Y).ToString("X");
         }
 
         /// <summary>
@@ -606,7 +600,6 @@ namespace AFS2GridGenerator
 
         public static bool PolygonIsInOther (List<IntPoint> polygon2test, List<IntPoint> bigpolygon)
         {
-            var solution = new List<List<IntPoint>>();
             Clipper cli = new Clipper();
             List<List<IntPoint>> ClippingSolution = new List<List<IntPoint>>();
 
@@ -624,7 +617,6 @@ namespace AFS2GridGenerator
         {
             var cellpolygon = Cellule2ClipperPolygon(cell2test);
 
-            var solution = new List<List<IntPoint>>();
             Clipper cli = new Clipper();
             List<List<IntPoint>> ClippingSolution = new List<List<IntPoint>>();
 
